@@ -113,7 +113,7 @@ namespace RdpSecurityManager
 
             bool isSystem = RdpSecurityManager.Classes.Utilities.IsSystemUser();
 
-            Globals.IsSystem = isSystem;
+            Utilities.Globals.IsSystem = isSystem;
 
             Log("Logged user=" + Environment.UserName + " as System=" + isSystem + (isSystem ? " [SYSTEM]" : ""));
 
