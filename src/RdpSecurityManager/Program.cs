@@ -37,33 +37,34 @@ namespace RdpSecurityManager
         {
             Utilities Utilities = new Utilities();
 
-            // -inst reinstalls only when the service is already registered. No return follows it,
-            // so the process then goes on to the normal start path below.
+            // -inst installs the service, first stopping and uninstalling it when it is already
+            // registered. No return follows it, so the process then goes on to the normal start
+            // path below.
             if (args.Length >= 1 && args[0].Equals("-inst", StringComparison.InvariantCultureIgnoreCase))
             {
-                if (Utilities.serviceExists("RdpSecurityManagerService"))
+                bool registered = Utilities.serviceExists("RdpSecurityManagerService");
+                if (registered && Utilities.serviceIsRunning("RdpSecurityManagerService")) Utilities.StopService("RdpSecurityManagerService");
+                Log("Inst: in");
+                try
                 {
-                    if (Utilities.serviceIsRunning("RdpSecurityManagerService")) Utilities.StopService("RdpSecurityManagerService");
-                    Log("Inst: in");
-                    try
-                    {
-                        string[] allArgs = { "/LogFile=install.log" };
-                        // AssemblyInstaller on this executable runs the installers marked
-                        // RunInstaller(true), here ProjectInstaller, which registers the service
-                        // as LocalSystem with delayed automatic start.
-                        AssemblyInstaller installer = new AssemblyInstaller(Process.GetCurrentProcess().MainModule.FileName, allArgs);
-                        installer.UseNewContext = true;
-                        installer.Install(null);
-                        // Commit completes the transaction that Install started.
-                        installer.Commit(null);
-                    }
-                    catch (Exception e)
-                    {
-                        // Only the type names of the exception and its inner exception are logged.
-                        Log("* Exception: " + e.GetType().Name + ", " + e.InnerException?.GetType().Name);
-                    }
-                    Log("Inst: out");
+                    string[] allArgs = { "/LogFile=install.log" };
+                    // AssemblyInstaller on this executable runs the installers marked
+                    // RunInstaller(true), here ProjectInstaller, which registers the service
+                    // as LocalSystem with delayed automatic start.
+                    AssemblyInstaller installer = new AssemblyInstaller(Process.GetCurrentProcess().MainModule.FileName, allArgs);
+                    installer.UseNewContext = true;
+                    // Installing a registered service again fails, so it is uninstalled first.
+                    if (registered) installer.Uninstall(null);
+                    installer.Install(null);
+                    // Commit completes the transaction that Install started.
+                    installer.Commit(null);
                 }
+                catch (Exception e)
+                {
+                    // Only the type names of the exception and its inner exception are logged.
+                    Log("* Exception: " + e.GetType().Name + ", " + e.InnerException?.GetType().Name);
+                }
+                Log("Inst: out");
             }
             else
             if (args.Length >= 1 && args[0].Equals("-uninst", StringComparison.InvariantCultureIgnoreCase))

@@ -286,9 +286,8 @@ namespace RdpSecurityManager
                 //check the RDP port
                 foreach (TcpConnectionInformation c in IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections())
                 {
-                    // Only established connections on local port 3389 are considered, matched on
-                    // the endpoint text.
-                    if (c.LocalEndPoint.ToString().Contains(":3389")
+                    // Only established connections on local port 3389 are considered.
+                    if (c.LocalEndPoint.Port == 3389
                         && c.State == TcpState.Established
                         && !remoteConnectionsNow.Contains(c))
                     {

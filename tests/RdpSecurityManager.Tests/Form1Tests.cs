@@ -35,5 +35,20 @@ namespace RdpSecurityManager.Tests
             Assert.Equal(new[] { "127.0.0.7", "127.0.0.9" }, Column(loaded, "dtWhitelist", 0));
             Assert.Equal(new[] { "127.0.0.8" }, Column(loaded, "dtBlacklist", 0));
         }
+
+        [Fact]
+        public void AWhitelistEmptiedInTheFormIsSavedEmpty()
+        {
+            Save(new[] { "127.0.0.7" }, new string[0]);
+
+            using (Form1 form = new Form1())
+            {
+                form.Show();
+                ((System.Data.DataTable)((DataGridView)form.Controls["dataGridViewWhitelist"]).DataSource).Rows[0].Delete();
+                ((Button)form.Controls["buttonSave"]).PerformClick();
+            }
+
+            Assert.Empty(Column(new Utilities().Load_Config(true), "dtWhitelist", 0));
+        }
     }
 }

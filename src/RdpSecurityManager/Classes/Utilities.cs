@@ -215,14 +215,11 @@ namespace RdpSecurityManager.Classes
 					}
 				}
 
-				if (dsConfigWhiteList.IP.Rows.Count > 0)
-					CreateCSVFile(dsConfigWhiteList.IP, basePath + "\\Config\\whitelist.dat", true, ";");
+				CreateCSVFile(dsConfigWhiteList.IP, basePath + "\\Config\\whitelist.dat", true, ";");
 
-				if (dsConfigBlackList.IP.Rows.Count > 0)
-					CreateCSVFile(dsConfigBlackList.IP, basePath + "\\Config\\blacklist.dat", true, ";");
+				CreateCSVFile(dsConfigBlackList.IP, basePath + "\\Config\\blacklist.dat", true, ";");
 
-				if (dsConfig.Tables["dtTokens"].Rows.Count > 0)
-					CreateCSVFile(dsConfig.Tables["dtTokens"], basePath + "\\Config\\tokens.dat", true, ";");
+				CreateCSVFile(dsConfig.Tables["dtTokens"], basePath + "\\Config\\tokens.dat", true, ";");
 
 				if (dsConfig.Tables["dtAttacks"].Rows.Count > 0)
 					CreateCSVFile(dsConfig.Tables["dtAttacks"], basePath + "\\Config\\attacks.dat", true, ";");
@@ -314,38 +311,39 @@ namespace RdpSecurityManager.Classes
 			DirectoryInfo folder = new DirectoryInfo(Path.GetDirectoryName(strFilePath));
 			if (!folder.Exists)
 				folder.Create();
-			StreamWriter sw = new StreamWriter(strFilePath, false);
-			//headers    
-			int iColCount = dt.Columns.Count;
-			if (exportHeader)
+			using (StreamWriter sw = new StreamWriter(strFilePath, false))
 			{
-				for (int i = 0; i < iColCount; i++)
+				//headers    
+				int iColCount = dt.Columns.Count;
+				if (exportHeader)
 				{
-					sw.Write(dt.Columns[i]);
-					if (i < iColCount - 1)
+					for (int i = 0; i < iColCount; i++)
 					{
-						sw.Write(separator);
+						sw.Write(dt.Columns[i]);
+						if (i < iColCount - 1)
+						{
+							sw.Write(separator);
+						}
 					}
+					sw.Write(sw.NewLine);
 				}
-				sw.Write(sw.NewLine);
-			}
-			// rows    
-			foreach (DataRow dr in dt.Rows)
-			{
-				for (int i = 0; i < iColCount; i++)
+				// rows    
+				foreach (DataRow dr in dt.Rows)
 				{
-					if (!Convert.IsDBNull(dr[i]))
+					for (int i = 0; i < iColCount; i++)
 					{
-						sw.Write(dr[i].ToString());
+						if (!Convert.IsDBNull(dr[i]))
+						{
+							sw.Write(dr[i].ToString());
+						}
+						if (i < iColCount - 1)
+						{
+							sw.Write(separator);
+						}
 					}
-					if (i < iColCount - 1)
-					{
-						sw.Write(separator);
-					}
+					sw.Write(sw.NewLine);
 				}
-				sw.Write(sw.NewLine);
 			}
-			sw.Close();
 		}
 
 		// Metodo per la creazione della tabella partendo da un file csv
@@ -357,49 +355,49 @@ namespace RdpSecurityManager.Classes
 
 			string Data;
 
-			StreamReader sr = new StreamReader(fileToImport, System.Text.Encoding.Default);
-
-			//Leggo la prima riga
-			Data = sr.ReadLine();
-
-			string[] Prime_Riga = Data.Split(separator);
-			int i = 0;
-			foreach (string ch in Prime_Riga)
+			using (StreamReader sr = new StreamReader(fileToImport, System.Text.Encoding.Default))
 			{
-				workCol = new DataColumn();
-				workCol.DataType = System.Type.GetType("System.String");
-				workCol.ColumnName = Prime_Riga[i];
-				workCol.Unique = false;
-				dtCsvFile.Columns.Add(workCol);
-				i++;
-			}
+				//Leggo la prima riga
+				Data = sr.ReadLine();
 
-			// Carico i dati nel datatable
-			int numrow = 1;
-			Console.WriteLine("Importazione del file " + fileToImport + " in corso");
-			while ((Data = sr.ReadLine()) != null)
-			{
-				string[] rig_valori = Data.Split(separator);
-
-				workRow = dtCsvFile.NewRow();
-				i = 0;
+				string[] Prime_Riga = Data.Split(separator);
+				int i = 0;
 				foreach (string ch in Prime_Riga)
 				{
 					workCol = new DataColumn();
-					try
-					{
-						workRow[i] = rig_valori[i];
-					}
-					catch (Exception ex)
-					{ }
+					workCol.DataType = System.Type.GetType("System.String");
+					workCol.ColumnName = Prime_Riga[i];
+					workCol.Unique = false;
+					dtCsvFile.Columns.Add(workCol);
 					i++;
 				}
 
-				dtCsvFile.Rows.Add(workRow);
-				Console.Write("Importata la riga " + numrow);
-				numrow = numrow + 1;
+				// Carico i dati nel datatable
+				int numrow = 1;
+				Console.WriteLine("Importazione del file " + fileToImport + " in corso");
+				while ((Data = sr.ReadLine()) != null)
+				{
+					string[] rig_valori = Data.Split(separator);
+
+					workRow = dtCsvFile.NewRow();
+					i = 0;
+					foreach (string ch in Prime_Riga)
+					{
+						workCol = new DataColumn();
+						try
+						{
+							workRow[i] = rig_valori[i];
+						}
+						catch (Exception ex)
+						{ }
+						i++;
+					}
+
+					dtCsvFile.Rows.Add(workRow);
+					Console.Write("Importata la riga " + numrow);
+					numrow = numrow + 1;
+				}
 			}
-			sr.Close();
 			Console.WriteLine("Importazione del file " + fileToImport + " eseguita.");
 			return dtCsvFile;
 		}
@@ -525,7 +523,7 @@ namespace RdpSecurityManager.Classes
 					// A mutex ensures proper serialization
 
 					string mutexName = "RdpSecurityManager.HardLog." + component;
-					Mutex logMutex = new Mutex(true /* acquire initial ownership */, mutexName /* mutex name */);
+					Mutex logMutex = new Mutex(false /* owned only through WaitOne */, mutexName /* mutex name */);
 					logMutex.WaitOne();
 
 					try
@@ -555,6 +553,7 @@ namespace RdpSecurityManager.Classes
 					finally
 					{
 						logMutex.ReleaseMutex();
+						logMutex.Dispose();
 					}
 				}
 
@@ -596,7 +595,7 @@ namespace RdpSecurityManager.Classes
 				using (ManagementObject MngObject = new ManagementObject("Win32_Service.Name='" + ServiceName + "'"))
 				{
 					MngObject.Get();
-					Output = FileVersionInfo.GetVersionInfo(MngObject["PathName"].ToString().Substring(1, MngObject["PathName"].ToString().Length - 2)).FileVersion;
+					Output = FileVersionInfo.GetVersionInfo(MngObject["PathName"].ToString().Trim('"')).FileVersion;
 				}
 			}
 			catch (Exception ex){ }
@@ -610,7 +609,7 @@ namespace RdpSecurityManager.Classes
 				using (ManagementObject MngObject = new ManagementObject("Win32_Service.Name='" + ServiceName + "'"))
 				{
 					MngObject.Get();
-					Output = MngObject["PathName"].ToString().Substring(1, MngObject["PathName"].ToString().Length - 2);
+					Output = MngObject["PathName"].ToString().Trim('"');
 				}
 			}
 			catch (Exception ex) { }
@@ -717,6 +716,7 @@ namespace RdpSecurityManager.Classes
 					}
 					catch (InvalidOperationException e)
 					{
+						sc.Close();
 						return "Could not start service + (" + e.Message + ")";
 					}
 				}
@@ -760,6 +760,7 @@ namespace RdpSecurityManager.Classes
 					}
 					catch (InvalidOperationException)
 					{
+						sc.Close();
 						return "Could not stop service";
 					}
 				}
@@ -778,7 +779,7 @@ namespace RdpSecurityManager.Classes
 		public DataSet ReadDataFromJson(string jsonString)
 		{
 			XmlDocument doc = new XmlDocument();
-			jsonString = "{ \"rootNode\": {" + jsonString.Trim().TrimStart('{').TrimEnd('}') + "} }";
+			jsonString = "{ \"rootNode\": {" + System.Text.RegularExpressions.Regex.Replace(jsonString.Trim(), @"^\{|\}$", "") + "} }";
 			doc = JsonConvert.DeserializeXmlNode(jsonString);
 			DataSet ds = new DataSet();
 			ds.ReadXml(new XmlNodeReader(doc));
