@@ -275,9 +275,9 @@ namespace RdpSecurityManager
                         {
                             remoteAddresses += "," + cIP;
 
-                            DataRow contactNew = dtBlacklist.NewRow();
-                            contactNew[0] = cIP;
-                            dtBlacklist.Rows.Add(contactNew);
+                            DataRow blacklistRow = dtBlacklist.NewRow();
+                            blacklistRow[0] = cIP;
+                            dtBlacklist.Rows.Add(blacklistRow);
                         }
                     }
                 }
@@ -310,14 +310,14 @@ namespace RdpSecurityManager
                     if (!isWhitelist(c.RemoteEndPoint.Address.ToString()) && !isToken(c.RemoteEndPoint.Address.ToString()))
                     {
                         Log("Attack detected from ip " + c.RemoteEndPoint.Address.ToString());
-                        DataRow contactNewA = dtAttacks.NewRow();
-                        DataRow contactNew = dtBlacklist.NewRow();
-                        contactNew[0] = c.RemoteEndPoint.Address.ToString();
+                        DataRow attackRow = dtAttacks.NewRow();
+                        DataRow blacklistRow = dtBlacklist.NewRow();
+                        blacklistRow[0] = c.RemoteEndPoint.Address.ToString();
 
-                        contactNewA[1] = c.RemoteEndPoint.Address.ToString();
-                        contactNewA[2] = "";
-                        contactNewA[3] = System.DateTime.Now;
-                        dtAttacks.Rows.Add(contactNewA);
+                        attackRow[1] = c.RemoteEndPoint.Address.ToString();
+                        attackRow[2] = "";
+                        attackRow[3] = System.DateTime.Now;
+                        dtAttacks.Rows.Add(attackRow);
 
                         // The address goes into the blacklist only if no row already has it. A
                         // failed add is logged and does not stop the check.
@@ -325,7 +325,7 @@ namespace RdpSecurityManager
                         {
                             try
                             {
-                                dtBlacklist.Rows.Add(contactNew);
+                                dtBlacklist.Rows.Add(blacklistRow);
                             }
                             catch (Exception ex)
                             {
