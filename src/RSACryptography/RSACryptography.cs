@@ -55,12 +55,12 @@ namespace RSACryptography
 		/// <summary>
 		/// Includes the key in encryption string.
 		/// </summary>
-		/// <param name="publicKey">The public key.</param>
+		/// <param name="key">The public or private key.</param>
 		/// <param name="keySize">Size of the key.</param>
 		/// <returns>Returns the encrypted key.</returns>
-		private string IncludeKeyInEncryptionString(string publicKey, int keySize)
+		private string IncludeKeyInEncryptionString(string key, int keySize)
 		{
-			return Convert.ToBase64String(Encoding.UTF8.GetBytes(keySize.ToString() + "!" + publicKey));
+			return Convert.ToBase64String(Encoding.UTF8.GetBytes(keySize.ToString() + "!" + key));
 		}
 	}
 }
